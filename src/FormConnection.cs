@@ -542,9 +542,9 @@ namespace BLEOTATool
             UInt32 RomVersion = ((UInt32)TempData[14]) + ((UInt32)TempData[15] << 8);
             ulong uid = (ulong)(TempData[8] + (TempData[9] << 8) + (TempData[10] << 16) + (TempData[11] << 24));
             string tmpFilePath = file.FullName;
-            // Keeps the text after the last backslash, so "C:\fw\app.bin" gives "app.bin".
+            // Keeps the text after the last directory separator, so "C:\fw\app.bin" gives "app.bin".
             // LoadFileType holds the same name for display.
-            string tmpFileName = tmpFilePath.Substring(tmpFilePath.LastIndexOf("\\")).Substring(1);
+            string tmpFileName = tmpFilePath.Substring(tmpFilePath.LastIndexOf(Path.DirectorySeparatorChar)).Substring(1);
             string FileType = tmpFileName.ToUpper();
             OTAFileInfo tmpOTAFile = new OTAFileInfo();
             tmpOTAFile.FilePath = tmpFilePath;
@@ -921,7 +921,7 @@ namespace BLEOTATool
                 try
                 {
                     string tempPath = litLoadFilePath[i];
-                    string tmpFileName = tempPath.Substring(tempPath.LastIndexOf("\\")).Substring(1);
+                    string tmpFileName = tempPath.Substring(tempPath.LastIndexOf(Path.DirectorySeparatorChar)).Substring(1);
                     string FileType = tmpFileName.ToUpper();
                     OTAFileInfo tmpOTAFile = new OTAFileInfo();
                     tmpOTAFile.FilePath = tempPath;
