@@ -20,7 +20,7 @@ namespace Windows.Devices.Bluetooth
         public string DeviceId { get; private set; }
 
         public static Task<BluetoothAdapter> GetDefaultAsync() =>
-            SimulatedBoard.Later(() => SimulatedBoard.RadioName == null ? null : new BluetoothAdapter { DeviceId = "Radio#0" });
+            SimulatedBoard.Later(() => SimulatedBoard.RadioName == null ? null : new BluetoothAdapter { DeviceId = SimulatedBoard.RadioId });
     }
 
     public class BluetoothLEDevice : IDisposable

@@ -20,7 +20,7 @@ namespace Windows.Devices.Enumeration
         static IEnumerable<DeviceInformation> All()
         {
             if (SimulatedBoard.RadioName != null)
-                yield return new DeviceInformation { Id = "Radio#0", Name = SimulatedBoard.RadioName, selector = "Radio" };
+                yield return new DeviceInformation { Id = SimulatedBoard.RadioId, Name = SimulatedBoard.RadioName, selector = "Radio" };
             foreach (SimulatedBoard board in SimulatedBoard.InRange)
             {
                 yield return new DeviceInformation { Id = board.Id, Name = board.Name, selector = BluetoothLEDevice.GetDeviceSelector() };

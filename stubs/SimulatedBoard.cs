@@ -15,6 +15,7 @@ namespace Windows.Devices
         public static readonly Guid CommandCharacteristic = new Guid("f000ffc2-0451-4000-b000-000000000000");
         public static readonly Guid GenericAccess = new Guid("00001800-0000-1000-8000-00805f9b34fb");
 
+        public const string RadioId = "Radio#0";
         public static string RadioName { get; private set; }
         public static readonly List<SimulatedBoard> Boards = new List<SimulatedBoard>();
 

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
-using BLEOTATool;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
