@@ -103,8 +103,8 @@ namespace BLEOTATool
 
                 ListViewItem item = new ListViewItem(DeviceInfo.Name);
                 // Prints the address in hex and puts a colon after every two digits.
-                // 0xC0FFEE123456 becomes "C0:FF:EE:12:34:56". Leading zeros are not padded.
-                var MacStr = Regex.Replace(DeviceInfo.BluetoothAddress.ToString("X"), "(.{2})", "$1:").TrimEnd(':');
+                // 0xC0FFEE123456 becomes "C0:FF:EE:12:34:56". Leading zeros are padded to 12 digits.
+                var MacStr = Regex.Replace(DeviceInfo.BluetoothAddress.ToString("X12"), "(.{2})", "$1:").TrimEnd(':');
                 item.SubItems.Add(MacStr);
                 this.listViewDevice.Items.Add(item);
                 this.listViewDevice.Update();
@@ -134,7 +134,7 @@ namespace BLEOTATool
 
                 labelDevName.Text = device.Name;
 
-                var MacStr = Regex.Replace(device.BluetoothAddress.ToString("X"), "(.{2})", "$1:").TrimEnd(':');
+                var MacStr = Regex.Replace(device.BluetoothAddress.ToString("X12"), "(.{2})", "$1:").TrimEnd(':');
                 labelDevAddr.Text = MacStr;
                 labelState.Text = device.ConnectionStatus.ToString();
             }
@@ -317,6 +317,7 @@ namespace BLEOTATool
                 }
                 mutex_listBoxMessage.ReleaseMutex();
                 this.listViewDevice.Items.Clear();
+                DeviceInfos.Clear();
                 bluetooth.ClearDeviceList();
                 bluetooth.StartBleDeviceWatcher();
                 this.buttonScan.Text = "Stop";
@@ -361,8 +362,10 @@ namespace BLEOTATool
             }
 
             // The lookup is by the displayed name, so when several devices share a name the first
-            // one found is used.
+            // one found is used. The mutex keeps a late watcher callback from adding meanwhile.
+            mutex.WaitOne();
             var DeviceInfo = DeviceInfos.FirstOrDefault(d => d.DeviceName == deviceName);
+            mutex.ReleaseMutex();
             if (DeviceInfo != null)
             {
                 bluetooth.SelectDeviceFromIdAsync(DeviceInfo.DeviceId);
@@ -522,8 +525,7 @@ namespace BLEOTATool
             }
 
             // Header fields are read at fixed offsets: app version at bytes 4-5, uid at 8-11 and
-            // ROM version at 14-15. A file shorter than 16 bytes throws on that indexing. Only
-            // OpenMultiFileForLoad catches and logs the exception.
+            // ROM version at 14-15. A file shorter than these 16 bytes is logged and left out.
             FileStream fileStream = new FileStream(file.FullName, FileMode.Open, FileAccess.Read);
             BinaryReader br = new BinaryReader(fileStream);
 
@@ -537,6 +539,11 @@ namespace BLEOTATool
                 TempData[index] = Temp;
             }
             br.Close();
+            if (fileLen < 16)
+            {
+                BleCore_MessAgeChanged(MsgType.NotifyTxt, file.FullName + " is shorter than the 16-byte header!", null);
+                return;
+            }
 
             UInt32 AppVersion = (UInt32)TempData[4] + ((UInt32)TempData[5] << 8);
             UInt32 RomVersion = ((UInt32)TempData[14]) + ((UInt32)TempData[15] << 8);
@@ -743,7 +750,7 @@ namespace BLEOTATool
         {
             labelDevName.Text = bluetooth.CurrentDevice.Name;
 
-            var MacStr = Regex.Replace(bluetooth.CurrentDevice.BluetoothAddress.ToString("X"), "(.{2})", "$1:").TrimEnd(':');
+            var MacStr = Regex.Replace(bluetooth.CurrentDevice.BluetoothAddress.ToString("X12"), "(.{2})", "$1:").TrimEnd(':');
             labelDevAddr.Text = MacStr;
             labelState.Text = bluetooth.CurrentDevice.ConnectionStatus == BluetoothConnectionStatus.Connected?"Connected":"Disconnected".ToString();
         }

@@ -128,6 +128,29 @@ namespace BLEOTATool.Tests
             Application.DoEvents();
         }
 
+        /// <summary>
+        /// Clicks Add and, from a timer inside the file dialog's modal loop, types the path and
+        /// presses Open.
+        /// </summary>
+        void AddThroughTheDialog(string path)
+        {
+            using (var answer = new System.Windows.Forms.Timer { Interval = 200 })
+            {
+                answer.Tick += (o, e) =>
+                {
+                    Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form && f.Visible);
+                    if (dialog == null)
+                        return;
+                    answer.Stop();
+                    Control[] all = dialog.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(c.Controls.Cast<Control>())).ToArray();
+                    all.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                    all.OfType<Button>().First(b => b.Text == "Open").PerformClick();
+                };
+                answer.Start();
+                Click("buttonAdd");
+            }
+        }
+
         void ScanAndConnect(string board)
         {
             Click("buttonScan");
@@ -230,7 +253,7 @@ namespace BLEOTATool.Tests
         }
 
         [Fact]
-        public void FileList_RestoresImageFilesOnlyAndShowsTheirRowsAndVersions()
+        public void FileList_RestoresImageFilesOnlyShowsTheirRowsAndVersionsAndLeavesOutAShortAddedFile()
         {
             string image = MakeImage("app.bin", 0x0123, 0x0045, 0x12345678, 40);
             string text = MakeImage("notes.txt", 0x0123, 0x0045, 0x12345678, 40);
@@ -244,6 +267,13 @@ namespace BLEOTATool.Tests
                 Select("listViewFile", 0);
                 Assert.Equal("0x123", Text("labelFileVer"));
                 Assert.Equal("0x45", Text("labelFileRomVer"));
+
+                // A file shorter than the 16-byte header is logged and left out.
+                string shortFile = Path.Combine(ImageFolder, "short.bin");
+                File.WriteAllBytes(shortFile, new byte[10]);
+                AddThroughTheDialog(shortFile);
+                WaitForLog(shortFile + " is shorter than the 16-byte header!");
+                Assert.Single(files.Items);
             });
         }
 
