@@ -65,18 +65,18 @@ namespace BLEOTATool
 
         public bool bluetoothOpenState()
         {
-            var Sensors = Externs.DiviceName();
-            bool  bl = false;
-            foreach (var sensor in Sensors)
+            var deviceNames = Externs.DiviceName();
+            bool  found = false;
+            foreach (var deviceName in deviceNames)
             {
-                if (sensor.ToLower().Contains("bluetooth") || sensor.ToLower().Contains("Bluetooth") || sensor.ToLower().Contains("蓝牙"))
+                if (deviceName.ToLower().Contains("bluetooth") || deviceName.ToLower().Contains("Bluetooth") || deviceName.ToLower().Contains("蓝牙"))
                 {
-                    bl = true;
+                    found = true;
                     break;
                 }
             }
 
-            if(!bl)
+            if(!found)
             {
                 MessageBox.Show("Please turn on bluetooth!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;   
@@ -161,18 +161,18 @@ namespace BLEOTATool
             // 0x34 and 0x12 give app version 0x1234.
             if (data.Length == 10)
             {
-                UInt32 value1 = (UInt32)data[0] + ((UInt32)data[1] << 8);       //app version
+                UInt32 appVersion = (UInt32)data[0] + ((UInt32)data[1] << 8);       //app version
                 UInt32 resv1 = (UInt32)data[2] + ((UInt32)data[3] << 8);
                 // Uses the same expression as the file header uid in addOTAFileInfo, so the two
                 // values compare equal for matching bytes.
                 ulong uid = (ulong)(data[4] + (data[5] << 8) + (data[6] << 16) + (data[7] << 24));
-                UInt32 value2 = (UInt32)data[8] + ((UInt32)data[9] << 8);       //rom version
-                CurrentDevAppVersion = value1;
-                CurrentDevRomVersion = value2;
+                UInt32 romVersion = (UInt32)data[8] + ((UInt32)data[9] << 8);       //rom version
+                CurrentDevAppVersion = appVersion;
+                CurrentDevRomVersion = romVersion;
                 CurrentDevUid = uid;
 
-                labelDevVer.Text = "0x" + value1.ToString("X");        //app version
-                labelDevRomVer.Text = "0x" + value2.ToString("X");       //rom version
+                labelDevVer.Text = "0x" + appVersion.ToString("X");        //app version
+                labelDevRomVer.Text = "0x" + romVersion.ToString("X");       //rom version
                 ret_sendHead = false;
                 enableDownloadButton(true);
                 BleCore_MessAgeChanged(MsgType.NotifyTxt, "Get device version success. ", null);
@@ -188,17 +188,17 @@ namespace BLEOTATool
                 }
                 else if (data[1] == 0xff)
                 {
-                    int temp = 0;
+                    int result = 0;
                     switch (data[0])
                     {
                         case 0xF0:
-                            temp = 0xFFF0;
+                            result = 0xFFF0;
                             break;
                         case 0xF1:
-                            temp = 0xFFF1;
+                            result = 0xFFF1;
                             break;
                         case 0xF2:
-                            temp = 0xFFF2;
+                            result = 0xFFF2;
                             break;
                         default:
                             break;
@@ -209,7 +209,7 @@ namespace BLEOTATool
                     if (timer_download.Enabled)
                     {
                         timer_download.Enabled = false;
-                        displayDownloadResult(temp);
+                        displayDownloadResult(result);
                     }
                 }
             }
@@ -231,17 +231,17 @@ namespace BLEOTATool
                 }
                 else if (data[1] == 0xff)
                 {
-                    int temp = 0;
+                    int result = 0;
                     switch (data[0])
                     {
                         case 0xF0:
-                            temp = 0xFFF0;
+                            result = 0xFFF0;
                             break;
                         case 0xF1:
-                            temp = 0xFFF1;
+                            result = 0xFFF1;
                             break;
                         case 0xF2:
-                            temp = 0xFFF2;
+                            result = 0xFFF2;
                             break;
                         default:
                             break;
@@ -249,7 +249,7 @@ namespace BLEOTATool
                     if (timer_download.Enabled)
                     {
                         timer_download.Enabled = false;
-                        displayDownloadResult(temp);
+                        displayDownloadResult(result);
                     }
                 }
             }
@@ -708,9 +708,8 @@ namespace BLEOTATool
                 // For 40 bytes it shows 0, 40 and then 80.
                 progressValue = (int)(100.0 * ((double)tmpLen * 1.0 / data.Length));
                 frm_Progress.SetProgress(100, progressValue);
-                // The argument is compared against milliseconds, so this spins for 15 ms on the
-                // calling thread between frames.
-                delayUs(15);
+                // Spins for 15 ms on the calling thread between frames.
+                delayMs(15);
                 index++;
             }
             frm_Progress.CloseBar();
@@ -888,7 +887,7 @@ namespace BLEOTATool
             txData[1] = (byte)0xA5;
             bluetooth.Write2(txData);
         }
-        public static double delayUs(double time)
+        public static double delayMs(double time)
         {
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Start();
