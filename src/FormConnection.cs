@@ -265,9 +265,6 @@ namespace BLEOTATool
         {
             var adapter = await BluetoothAdapter.GetDefaultAsync();
             var id = adapter.DeviceId;
-            var DeviceName = "FastBLE";
-            var DeviceId = string.Empty;
-            var MAC = string.Empty;
 
             var serviceUuid = GattServiceUuids.GenericAccess;
             string deviceSelector = GattDeviceService.GetDeviceSelectorFromUuid(serviceUuid);
@@ -358,7 +355,6 @@ namespace BLEOTATool
             {
                 ListView.SelectedIndexCollection indexes = listViewDevice.SelectedIndices;
                 deviceName = listViewDevice.Items[indexes[0]].SubItems[0].Text;
-                ListViewItem item = listViewDevice.Items[indexes[0]];
             }
 
             // The lookup is by the displayed name, so when several devices share a name the first
@@ -489,8 +485,7 @@ namespace BLEOTATool
             // file in it replaces the current list, with no extension filter.
             listViewFile.Items.Clear();
             listOtaFile.Clear();
-            string path = string.Empty;
-            path = ".\\OTA_FILE";
+            string path = ".\\OTA_FILE";
 
             //检查路径是否正确，不正确则创建路径
             if (!Directory.Exists(path))
@@ -519,8 +514,7 @@ namespace BLEOTATool
         {
             if(!File.Exists(file.FullName))
             {
-                string str = file.FullName + " is not exists!";
-                BleCore_MessAgeChanged(MsgType.NotifyTxt, str, null);
+                BleCore_MessAgeChanged(MsgType.NotifyTxt, file.FullName + " is not exists!", null);
                 return;
             }
 
@@ -532,11 +526,9 @@ namespace BLEOTATool
             // The length is cast to int, so the whole file must fit in one byte array.
             int fileLen = (int)fileStream.Length;
             byte[] TempData = new byte[fileLen];
-            byte Temp = 0;
             for (int index = 0; index < fileLen; index++)
             {
-                Temp = br.ReadByte();
-                TempData[index] = Temp;
+                TempData[index] = br.ReadByte();
             }
             br.Close();
             if (fileLen < 16)
@@ -552,7 +544,6 @@ namespace BLEOTATool
             // Keeps the text after the last directory separator, so "C:\fw\app.bin" gives "app.bin".
             // LoadFileType holds the same name for display.
             string tmpFileName = tmpFilePath.Substring(tmpFilePath.LastIndexOf(Path.DirectorySeparatorChar)).Substring(1);
-            string FileType = tmpFileName.ToUpper();
             OTAFileInfo tmpOTAFile = new OTAFileInfo();
             tmpOTAFile.FilePath = tmpFilePath;
             tmpOTAFile.FileName = tmpFileName;
@@ -577,15 +568,14 @@ namespace BLEOTATool
                 ListViewItem item = new ListViewItem();
                 item.UseItemStyleForSubItems = false;
                 item.SubItems.Add(file.LoadFileType);
-                int size = file.FileSize;
-                item.SubItems.Add(size.ToString());
+                item.SubItems.Add(file.FileSize.ToString());
                 item.SubItems[0].Text = (listViewFile.Items.Count + 1).ToString();
                 listViewFile.Items.Add(item);
                 // Columns take 20/60/20 percent of the view width. A width of 500 gives 100, 300
                 // and 100.
-                listViewFile.Columns[0].Width = (int)((double)listViewFile.Width * 1.0 / 100.0 * 20);
-                listViewFile.Columns[1].Width = (int)((double)listViewFile.Width * 1.0 / 100.0 * 60);
-                listViewFile.Columns[2].Width = (int)((double)listViewFile.Width * 1.0 / 100.0 * 20);
+                listViewFile.Columns[0].Width = (int)(listViewFile.Width * 1.0 / 100.0 * 20);
+                listViewFile.Columns[1].Width = (int)(listViewFile.Width * 1.0 / 100.0 * 60);
+                listViewFile.Columns[2].Width = (int)(listViewFile.Width * 1.0 / 100.0 * 20);
             }
         }
 
@@ -706,7 +696,7 @@ namespace BLEOTATool
                 }
                 // Progress is taken before the current chunk counts, so the bar never reaches 100.
                 // For 40 bytes it shows 0, 40 and then 80.
-                progressValue = (int)(100.0 * ((double)tmpLen * 1.0 / data.Length));
+                progressValue = (int)(100.0 * (tmpLen * 1.0 / data.Length));
                 frm_Progress.SetProgress(100, progressValue);
                 // Spins for 15 ms on the calling thread between frames.
                 delayMs(15);
@@ -751,7 +741,7 @@ namespace BLEOTATool
 
             var MacStr = Regex.Replace(bluetooth.CurrentDevice.BluetoothAddress.ToString("X12"), "(.{2})", "$1:").TrimEnd(':');
             labelDevAddr.Text = MacStr;
-            labelState.Text = bluetooth.CurrentDevice.ConnectionStatus == BluetoothConnectionStatus.Connected?"Connected":"Disconnected".ToString();
+            labelState.Text = bluetooth.CurrentDevice.ConnectionStatus == BluetoothConnectionStatus.Connected?"Connected":"Disconnected";
         }
 
         private void findService()
@@ -851,8 +841,8 @@ namespace BLEOTATool
             if (downloadFinishTimerCount-- != 0)
             {
                 byte[] txData = new byte[2];
-                txData[0] = (byte)0xA5;
-                txData[1] = (byte)0x5A;
+                txData[0] = 0xA5;
+                txData[1] = 0x5A;
                 bluetooth.Write2(txData);
             }
             else
@@ -883,8 +873,8 @@ namespace BLEOTATool
                     break;
             }
             byte[] txData = new byte[2];
-            txData[0] = (byte)0x5A;
-            txData[1] = (byte)0xA5;
+            txData[0] = 0x5A;
+            txData[1] = 0xA5;
             bluetooth.Write2(txData);
         }
         public static double delayMs(double time)
@@ -915,7 +905,6 @@ namespace BLEOTATool
         public void OpenMultiFileForLoad()
         {
             List<string> litLoadFilePath = new List<string>();
-            List<string> litLoadFileName = new List<string>();
             OperateXML.GetMultiFileInfo(ref litLoadFilePath);
             if (litLoadFilePath.Count == 0)
             {
@@ -929,9 +918,6 @@ namespace BLEOTATool
                     string tempPath = litLoadFilePath[i];
                     string tmpFileName = tempPath.Substring(tempPath.LastIndexOf(Path.DirectorySeparatorChar)).Substring(1);
                     string FileType = tmpFileName.ToUpper();
-                    OTAFileInfo tmpOTAFile = new OTAFileInfo();
-                    tmpOTAFile.FilePath = tempPath;
-                    tmpOTAFile.LoadFileType = tmpFileName;
                     // For a name shorter than four characters whose ending is not HEX, BIN or S19,
                     // the four-character Substring throws and is caught below.
                     if (FileType.Substring(FileType.Length - 3, 3) == "HEX" ||
@@ -970,7 +956,6 @@ namespace BLEOTATool
                     Font newfont = new System.Drawing.Font(Control.DefaultFont, FontStyle.Regular);
                     item.Font = newfont;
                 }
-                Font fnt = new System.Drawing.Font(Control.DefaultFont, FontStyle.Bold);
                 listViewDevice.SelectedItems[0].BackColor = Color.SkyBlue;
             }
         }
